@@ -519,6 +519,8 @@ namespace VelleLio
             RequestGameVersion(_serverInstance._selectGame);
 
             InitResolution();
+
+            RequestServerList(_serverInstance._selectGame);
         }
 
         public void RequestGameVersion(string gameId)
@@ -1206,6 +1208,8 @@ namespace VelleLio
             }
 
             string temp_filePath = docPath + tempShortPath;
+
+            DownloadHttpFile(url, temp_filePath, Utils.getGameFilePath(currentGame), currentGame);
         }
 
 
