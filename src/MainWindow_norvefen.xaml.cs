@@ -481,6 +481,8 @@ namespace VelleLio
                         _serverInstance._selectGame = _serverInstance._modelList.modData[0].id;
                     }
 
+                    _serverInstance.RefreshRealName(_serverInstance._selectGame);
+
                     base.Dispatcher.Invoke(new Action(delegate
                     {
                         RefreshGame();
