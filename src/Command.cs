@@ -232,12 +232,13 @@ namespace VelleLio
 
         /// <summary>
         /// Downloads url to filePath on a worker thread. begin gets the total size, setter the bytes
-        /// received so far and completed the paths at the end, each on the window's dispatcher.
+        /// received so far and completed the paths at the end, or failed if the download fails, each
+        /// on the window's dispatcher.
         /// </summary>
         public static void DownloadHttpFile(String url, Boolean firstInstall, ProgressControl2 progressBar,
             String filePath, String gamePath, String gameId, Window window,
             MainWindow_norvefen.OnDownloadBegin begin, MainWindow_norvefen.ProgressBarSetter setter,
-            MainWindow_norvefen.DownloadCompletedAction completed)
+            MainWindow_norvefen.DownloadCompletedAction completed, Action failed)
         {
             new Thread(delegate()
             {
@@ -262,16 +263,18 @@ namespace VelleLio
                 }
                 catch (Exception e)
                 {
+                    window.Dispatcher.Invoke(failed);
                     MessageBox.Show(e.Message, "提示");
                 }
             }) { IsBackground = true }.Start();
         }
 
         /// <summary>
-        /// Extracts the archive into gamePath on a worker thread, deletes it, then calls success on
-        /// the window's dispatcher.
+        /// Extracts the archive into gamePath on a worker thread, deletes it, then calls success, or
+        /// failed if that fails, on the window's dispatcher.
         /// </summary>
-        public static void UnzipFile(String filePath, String gamePath, String gameId, Window window, Action<String> success)
+        public static void UnzipFile(String filePath, String gamePath, String gameId, Window window, Action<String> success,
+            Action failed)
         {
             new Thread(delegate()
             {
@@ -283,6 +286,7 @@ namespace VelleLio
                 }
                 catch (Exception e)
                 {
+                    window.Dispatcher.Invoke(failed);
                     MessageBox.Show(e.Message, "提示");
                 }
             }) { IsBackground = true }.Start();

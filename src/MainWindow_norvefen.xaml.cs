@@ -737,7 +737,8 @@ namespace VelleLio
 
         public void DownloadHttpFile(string http_url, string filePath, string gamePath, string gameId)
         {
-            // Only one download at a time. The flag is cleared only in UZipSuccess.
+            // Only one download at a time. The flag is cleared in UZipSuccess, or in DownloadFailed
+            // when the download or the unzip fails.
             if (_downloading)
             {
                 System.Windows.MessageBox.Show("正在下载，请稍后", "提示");
@@ -762,7 +763,8 @@ namespace VelleLio
                 filePath, gamePath, gameId, this,
                 DownloadBegin,
                 SetProgressBar,
-                DownloadCompletedHandler);
+                DownloadCompletedHandler,
+                DownloadFailed);
         }
 
         public void DownloadBegin(long value)
@@ -910,7 +912,14 @@ namespace VelleLio
             // estimate.
             _uZiping = true;
 
-            Command.UnzipFile(filePath, gamePath, gameId, this, UZipSuccess);
+            Command.UnzipFile(filePath, gamePath, gameId, this, UZipSuccess, DownloadFailed);
+        }
+
+        private void DownloadFailed()
+        {
+            _uZiping = false;
+            _downloading = false;
+            _progresTimer.Stop();
         }
 
         delegate void UZipSuccessDelegeate(string gameId);
@@ -1105,7 +1114,8 @@ namespace VelleLio
             }
             catch (Exception e)
             {
-
+                System.Windows.MessageBox.Show(e.Message, "提示");
+                return;
             }
             try
             {
@@ -1141,8 +1151,8 @@ namespace VelleLio
             {
 
             }
-            // Cleared only after a launch attempt passes the checks above, so an early return
-            // keeps first-install behaviour.
+            // Cleared only after the game is started, so an early return keeps first-install
+            // behaviour.
             _firstInstall = false;
 
         }
