@@ -152,7 +152,7 @@ namespace VelleLio
             }
             else
             {
-                return this._serverInstance.GetFrogetUrl(this._serverInstance._selectGame);
+                return this._serverInstance.GetForgetUrl(this._serverInstance._selectGame);
             }
         }
 

@@ -93,7 +93,7 @@ namespace VelleLio
             return GetModelValue(gameId, model => model.srvlist);
         }
 
-        public String GetFrogetUrl(String gameId)
+        public String GetForgetUrl(String gameId)
         {
             return GetModelValue(gameId, model => model.pwd);
         }
