@@ -302,7 +302,7 @@ namespace VelleLio
             }
 
             // Any non-empty Netbar value turns the flag on.
-            _serverInstance._isNetbar = installNetbar != null && installNetbar.Length > 0 ? true : false;
+            _serverInstance._isNetbar = installNetbar != null && installNetbar.Length > 0;
 
             _serverInstance._isOpenFcm = true;
 
@@ -347,7 +347,7 @@ namespace VelleLio
         {
             string shortPath = _serverInstance.GetGameName(_serverInstance._selectGame);
 
-            int processCount = Process.GetProcessesByName(shortPath).ToList().Count;
+            int processCount = Process.GetProcessesByName(shortPath).Length;
 
             // Once the count exceeds _clientMax, every process with this name is killed, not only
             // the extra ones. This runs every minute from TimerCheck and again on exit.
@@ -423,7 +423,7 @@ namespace VelleLio
                     {
                         // Without a saved choice the first model is used. An empty modData throws
                         // here, and the catch leaves the selection unchanged.
-                        _serverInstance._selectGame = _serverInstance._modelList.modData[0].id; ;
+                        _serverInstance._selectGame = _serverInstance._modelList.modData[0].id;
                     }
 
                     _serverInstance.RefreshRealName(_serverInstance._selectGame);
@@ -687,8 +687,7 @@ namespace VelleLio
                     if (_showSrvList != null && _showSrvList.Count > 0 && _recommentSrvInfo == null)
                     {
                         // Falls back to the newest server as the recommendation.
-                        var newIndex = _showSrvList.Count;
-                        _recommentSrvInfo = _showSrvList[newIndex - 1];
+                        _recommentSrvInfo = _showSrvList[_showSrvList.Count - 1];
                     }
 
                     _serverInstance._selectServerId = _selectServer;
@@ -963,7 +962,7 @@ namespace VelleLio
             {
                 warnMsg = "请选择游戏";
             }
-            else if (Process.GetProcessesByName(shortPath).ToList().Count >= _clientMax)
+            else if (Process.GetProcessesByName(shortPath).Length >= _clientMax)
             {
                 warnMsg = "最多只能运行3个游戏客户端";
             }
@@ -1313,7 +1312,7 @@ namespace VelleLio
             if (selectGameElement.HasAttribute("Resolution"))
             {
                 string resolution = selectGameElement.GetAttribute("Resolution");
-                for (int i = 0; i < resolutionTable.Count(); i++)
+                for (int i = 0; i < resolutionTable.Length; i++)
                 {
                     if (resolutionTable[i] == resolution)
                     {

@@ -169,7 +169,7 @@ namespace VelleLio
         {
             String mac = Utils.GetMacAddressByNetworkInformation(false);
             String urlParam = String.Format("type={0}&platform={1}&mac={2}&serverid={3}&ip={4}&agentId={5}&placeId={6}",
-                type.ToString(),
+                type,
                 this._serverInstance._channelId,
                 mac,
                 this._serverInstance._selectServerId,
@@ -284,7 +284,7 @@ namespace VelleLio
             String gameId = this.GetGid();
             if (gameId != null && gameId.Length > 0)
             {
-                dictionary.Add("game_id", this.GetGid());
+                dictionary.Add("game_id", gameId);
             }
             if (serverId != null && serverId.Length > 0)
             {
@@ -397,7 +397,7 @@ namespace VelleLio
             String gameId = this.GetGid();
             if (gameId != null && gameId.Length > 0)
             {
-                dictionary.Add("game_id", this.GetGid());
+                dictionary.Add("game_id", gameId);
             }
             if (serverId != null && serverId.Length > 0)
             {
@@ -492,7 +492,7 @@ namespace VelleLio
             String gameId = this.GetGid();
             if (gameId != null && gameId.Length > 0)
             {
-                dictionary.Add("game_id", this.GetGid());
+                dictionary.Add("game_id", gameId);
             }
             String httpBody = Utils.BuildQuery(dictionary);
             String errStr = Command.GetErrorStr(httpBody);
@@ -638,7 +638,7 @@ namespace VelleLio
             String gameId = this.GetGid();
             if (gameId != null && gameId.Length > 0)
             {
-                dictionary.Add("game_id", this.GetGid());
+                dictionary.Add("game_id", gameId);
             }
             String httpBody = Utils.BuildQuery(dictionary);
             String errStr = Command.GetErrorStr(httpBody);
@@ -703,7 +703,7 @@ namespace VelleLio
             String gameId = this.GetGid();
             if (gameId != null && gameId.Length > 0)
             {
-                dictionary.Add("game_id", this.GetGid());
+                dictionary.Add("game_id", gameId);
             }
             // Unlike the other requests, this body is not checked by GetErrorStr before signing.
             String httpBody = Utils.BuildQuery(dictionary);
