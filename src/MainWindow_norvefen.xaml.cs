@@ -345,15 +345,15 @@ namespace VelleLio
 
         private void KillMuchGameProcesses()
         {
-            string shortPath = _serverInstance.GetGameName(_serverInstance._selectGame);
+            string gameName = _serverInstance.GetGameName(_serverInstance._selectGame);
 
-            int processCount = Process.GetProcessesByName(shortPath).Length;
+            int processCount = Process.GetProcessesByName(gameName).Length;
 
             // Once the count exceeds _clientMax, every process with this name is killed, not only
             // the extra ones. This runs every minute from TimerCheck and again on exit.
             if (processCount > _clientMax)
             {
-                foreach (Process p in Process.GetProcessesByName(shortPath))
+                foreach (Process p in Process.GetProcessesByName(gameName))
                 {
                     p.Kill();
                 }
@@ -954,7 +954,7 @@ namespace VelleLio
         private string CheckStartGame()
         {
             string warnMsg = "";
-            string shortPath = _serverInstance.GetGameName(_serverInstance._selectGame);
+            string gameName = _serverInstance.GetGameName(_serverInstance._selectGame);
 
             // The checks below are not exclusive. A later failing check overwrites an earlier
             // message, so the last one wins.
@@ -962,7 +962,7 @@ namespace VelleLio
             {
                 warnMsg = "请选择游戏";
             }
-            else if (Process.GetProcessesByName(shortPath).Length >= _clientMax)
+            else if (Process.GetProcessesByName(gameName).Length >= _clientMax)
             {
                 warnMsg = "最多只能运行3个游戏客户端";
             }
@@ -979,7 +979,7 @@ namespace VelleLio
                 {
                     warnMsg = "请先更新游戏";
                 }
-                if (!File.Exists(Utils.getGameStartPath(_serverInstance._selectGame, shortPath)))
+                if (!File.Exists(Utils.getGameStartPath(_serverInstance._selectGame, gameName)))
                 {
                     warnMsg = "请先下载游戏";
                 }
@@ -989,9 +989,9 @@ namespace VelleLio
 
         private void StartGame(bool showTips = false)
         {
-            string shortPath = _serverInstance.GetGameName(_serverInstance._selectGame);
+            string gameName = _serverInstance.GetGameName(_serverInstance._selectGame);
 
-            string filePath = Utils.getGameStartPath(_serverInstance._selectGame, shortPath);
+            string filePath = Utils.getGameStartPath(_serverInstance._selectGame, gameName);
 
             // 检查启动游戏
             string warnMsg = CheckStartGame();
@@ -1050,7 +1050,7 @@ namespace VelleLio
 
             selectGameElement.SetAttribute("Resolution", resolution);
 
-            _startGame = shortPath;
+            _startGame = gameName;
 
             try
             {
